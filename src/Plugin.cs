@@ -354,10 +354,16 @@ namespace MP3D
 
         /// <summary>
         /// Messages from this plugin are marked by target id 0x48947 and SETFOCUS. Param1 = 0
-        /// carries a MenuCommand in Object; Param1 = 1 asks for a reattach.
+        /// carries a MenuCommand in Object; Param1 = 1 asks for a reattach. The window hands over
+        /// its hotkey commands as GUI_MSG_USER addressed to its own id, with the MenuCommand in
+        /// Object.
         /// </summary>
         private void OnGuiWindowManagerReceivers(GUIMessage message)
         {
+            if ((this.window != null) && (message.TargetWindowId == this.window.GetID) && (message.Message == GUIMessage.MessageType.GUI_MSG_USER))
+            {
+                this.window.ExecuteCommand((MenuCommand) message.Object);
+            }
             if ((message.TargetWindowId == 0x48947) && (message.Message == GUIMessage.MessageType.GUI_MSG_SETFOCUS))
             {
                 switch (message.Param1)

@@ -81,7 +81,9 @@ namespace MP3D.Helper
 					this.Add(key, value);
 				}
 
-				if (!isKeyAnAttribute && !isValueAnAttribute)
+				// With a <key> element, this closes what is left open: the <item>, or the <value> when the
+				// value is an element too.
+				if (!isKeyAnAttribute)
 				{
 					reader.ReadEndElement();
 				}
@@ -104,6 +106,14 @@ namespace MP3D.Helper
 			{
 				writer.WriteStartElement("item");
 
+				// An attribute value is written first, since no attribute may follow a <key> element.
+				TValue value = this[key];
+
+				if (IsTypeAnAttribute(typeof(TValue)))
+				{
+					writer.WriteAttributeString("value", value.ToString());
+				}
+
 				if (IsTypeAnAttribute(typeof(TKey)))
 				{
 					writer.WriteAttributeString("key", key.ToString());
@@ -120,13 +130,7 @@ namespace MP3D.Helper
 					}
 				}
 
-				TValue value = this[key];
-
-				if (IsTypeAnAttribute(typeof(TValue)))
-				{
-					writer.WriteAttributeString("value", value.ToString());
-				}
-				else
+				if (!IsTypeAnAttribute(typeof(TValue)))
 				{
 					valueSerializer.Serialize(writer, value);
 				}

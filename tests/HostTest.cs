@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MediaPortal.GUI.Library;
+using MediaPortal.Player;
+using MediaPortal.Player.Subtitles;
+using MediaPortal.Profile;
+using MP3D.Example;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MP3D.Tests
+{
+    /// <summary>
+    /// Runs MP3D in the example's host, in a folder of its own, with the output captured and dialog
+    /// answers fed as input. The host's state is static, so each test starts from a host without plug-ins.
+    /// </summary>
+    public abstract class HostTest : IDisposable
+    {
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "mp3d-" + Guid.NewGuid().ToString("N"));
+        protected Host Host;
+        private readonly TextWriter originalOut = Console.Out;
+        private readonly TextReader originalIn = Console.In;
+        private StringWriter output = new StringWriter();
+
+        protected HostTest()
+        {
+            foreach (Type type in new[] { typeof(GUIWindowManager), typeof(g_Player) })
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    field.SetValue(null, null);
+            }
+            g_Player.Stop();
+            SubEngine.engine = null;
+            new MPSettings().SetValue("subtitles", "engine", "MPC-HC");
+            Console.SetOut(output);
+        }
+
+        protected string SettingsFile
+        {
+            get { return Path.Combine(Folder, "Config", "MP3D.xml"); }
+        }
+
+        public void Dispose()
+        {
+            if (Host != null)
+                Host.Plugin.Stop();
+            Console.SetOut(originalOut);
+            Console.SetIn(originalIn);
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+        }
+
+        protected void Start()
+        {
+            Host = new Host(Folder);
+        }
+
+        /// <summary>
+        /// Runs the commands, one a line, with the dialog answers as the input, and returns what they printed.
+        /// </summary>
+        protected string Run(string commands, params string[] answers)
+        {
+            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+            output = new StringWriter();
+            Console.SetOut(output);
+            foreach (string command in commands.Split('\n'))
+                Host.Execute(command);
+            return output.ToString();
+        }
+    }
+}

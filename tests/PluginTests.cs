@@ -1,0 +1,83 @@
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using MediaPortal.GUI.Library;
+using MediaPortal.Profile;
+using System.Xml.Serialization;
+using Xunit;
+
+namespace MP3D.Tests
+{
+    public class PluginTests : HostTest
+    {
+        [Fact]
+        public void RegistersWithTheHost()
+        {
+            Plugin plugin = new Plugin();
+            string text, image, focus, picture;
+
+            Assert.Equal("MP3D", plugin.PluginName());
+            Assert.Equal("AlsaRia", plugin.Author());
+            Assert.Equal("Render 3D via MediaPortal!", plugin.Description());
+            Assert.True(plugin.HasSetup() && plugin.CanEnable() && plugin.DefaultEnabled());
+            Assert.False(plugin.GetHome(out text, out image, out focus, out picture) || plugin.ShowDefaultHome());
+            PluginIconsAttribute icons = typeof(Plugin).GetCustomAttribute<PluginIconsAttribute>();
+            foreach (string resource in new[] { icons.ActivatedResourceName, icons.DeactivatedResourceName })
+            {
+                using (Stream stream = typeof(Plugin).Assembly.GetManifestResourceStream(resource))
+                using (Bitmap icon = new Bitmap(stream))
+                    Assert.True(icon.Width > 0);
+            }
+        }
+
+        [Fact]
+        public void StartLoadsDefaultsAndSwitchesTheFilterSlots()
+        {
+            Settings settings = new MPSettings();
+
+            Start();
+
+            foreach (string section in new[] { "movieplayer", "mytv" })
+            {
+                Assert.Equal("3dtv.at Stereo Transformation", settings.GetValueAsString(section, "filter0", null));
+                Assert.True(settings.GetValueAsBool(section, "usefilter0", false));
+            }
+            Host.Plugin.Stop();
+            Host = null;
+            Assert.False(settings.GetValueAsBool("movieplayer", "usefilter0", true));
+            Assert.False(settings.GetValueAsBool("mytv", "usefilter0", true));
+            Assert.True(Load(SettingsFile).VerifyConfiguration());
+        }
+
+        [Fact]
+        public void StartFallsBackToDefaultsWhenTheSettingsFileFailsVerification()
+        {
+            Configuration.Configuration stored = new Configuration.Configuration();
+            stored.Initialize();
+            stored.LoadAutomatically = false;
+            Save(stored);
+
+            Start();
+            Assert.False(new MPSettings().GetValueAsBool("movieplayer", "usefilter0", true));
+            Host.Plugin.Stop();
+
+            stored.Menus.Remove(20);
+            Save(stored);
+            Start();
+            Assert.True(new MPSettings().GetValueAsBool("movieplayer", "usefilter0", false));
+        }
+
+        internal static Configuration.Configuration Load(string file)
+        {
+            using (FileStream stream = File.OpenRead(file))
+                return (Configuration.Configuration)new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(stream);
+        }
+
+        private void Save(Configuration.Configuration settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+            using (FileStream stream = File.Create(SettingsFile))
+                new XmlSerializer(typeof(Configuration.Configuration)).Serialize(stream, settings);
+        }
+    }
+}
