@@ -33,8 +33,8 @@ namespace MP3D.Example
             "help | quit\n" +
             "A dialog's answer is the next line.";
 
-        private const int WM_KEYDOWN = 0x100;
-        private const int WM_KEYUP = 0x101;
+        public const int WM_KEYDOWN = 0x100;
+        public const int WM_KEYUP = 0x101;
 
         public Host(string folder)
         {
@@ -76,14 +76,14 @@ namespace MP3D.Example
                     break;
 
                 case "key":
-                    this.SendKey(words[1], WM_KEYDOWN);
-                    this.SendKey(words[1], WM_KEYUP);
+                    SendKey(words[1], WM_KEYDOWN);
+                    SendKey(words[1], WM_KEYUP);
                     break;
 
                 case "hold":
-                    this.SendKey(words[1], WM_KEYDOWN);
+                    SendKey(words[1], WM_KEYDOWN);
                     Thread.Sleep(int.Parse(words[2]));
-                    this.SendKey(words[1], WM_KEYUP);
+                    SendKey(words[1], WM_KEYUP);
                     break;
 
                 case "render":
@@ -125,16 +125,17 @@ namespace MP3D.Example
 
         /// <summary>
         /// Delivers a key event to the keyboard hooks as Windows does: the message in wParam and a
-        /// KBDLLHOOKSTRUCT, whose first field is the virtual key code, in lParam.
+        /// KBDLLHOOKSTRUCT, whose first field is the virtual key code, in lParam. True when a hook
+        /// swallowed it.
         /// </summary>
-        private void SendKey(string key, int message)
+        public static bool SendKey(string key, int message)
         {
             IntPtr data = Marshal.AllocHGlobal(24);
             try
             {
                 Marshal.Copy(new byte[24], 0, data, 24);
                 Marshal.WriteInt32(data, (int) (Keys) Enum.Parse(typeof(Keys), key, true));
-                Hook.Call(HookType.WH_KEYBOARD_LL, new IntPtr(message), data);
+                return Hook.Call(HookType.WH_KEYBOARD_LL, new IntPtr(message), data);
             }
             finally
             {

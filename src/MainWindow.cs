@@ -224,7 +224,6 @@ namespace MP3D
         {
             if (Load(Helper.Helper.SkinFileOsd))
             {
-                IsMode3D = false;
                 CurrentOsd = 21;
                 Refresh(true);
 

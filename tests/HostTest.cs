@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
 using MediaPortal.GUI.Library;
 using MediaPortal.Player;
 using MediaPortal.Player.Subtitles;
@@ -27,20 +28,51 @@ namespace MP3D.Tests
 
         protected HostTest()
         {
-            foreach (Type type in new[] { typeof(GUIWindowManager), typeof(g_Player) })
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-                    field.SetValue(null, null);
-            }
-            g_Player.Stop();
-            SubEngine.engine = null;
-            new MPSettings().SetValue("subtitles", "engine", "MPC-HC");
+            Reset();
             Console.SetOut(output);
+        }
+
+        /// <summary>
+        /// What was printed since the last Run.
+        /// </summary>
+        protected string Output
+        {
+            get { return output.ToString(); }
+        }
+
+        /// <summary>
+        /// MediaPortal closes, with the plug-in stopped and its settings saved, and starts again.
+        /// </summary>
+        protected void Restart()
+        {
+            Host.Plugin.Stop();
+            Reset();
+            Start();
         }
 
         protected string SettingsFile
         {
             get { return Path.Combine(Folder, "Config", "MP3D.xml"); }
+        }
+
+        protected static Configuration.Configuration Defaults()
+        {
+            Configuration.Configuration settings = new Configuration.Configuration();
+            settings.Initialize();
+            return settings;
+        }
+
+        protected Configuration.Configuration LoadSettings()
+        {
+            using (FileStream stream = File.OpenRead(SettingsFile))
+                return (Configuration.Configuration)new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(stream);
+        }
+
+        protected void SaveSettings(Configuration.Configuration settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+            using (FileStream stream = File.Create(SettingsFile))
+                new XmlSerializer(typeof(Configuration.Configuration)).Serialize(stream, settings);
         }
 
         public void Dispose()
@@ -69,6 +101,19 @@ namespace MP3D.Tests
             foreach (string command in commands.Split('\n'))
                 Host.Execute(command);
             return output.ToString();
+        }
+
+        private static void Reset()
+        {
+            foreach (Type type in new[] { typeof(GUIWindowManager), typeof(g_Player) })
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    field.SetValue(null, null);
+            }
+            g_Player.Stop();
+            SubEngine.engine = null;
+            GUIPropertyManager.SetProperty("#TV.View.channel", string.Empty);
+            new MPSettings().SetValue("subtitles", "engine", "MPC-HC");
         }
     }
 }

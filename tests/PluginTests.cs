@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using MediaPortal.GUI.Library;
 using MediaPortal.Profile;
-using System.Xml.Serialization;
 using Xunit;
 
 namespace MP3D.Tests
@@ -46,38 +45,23 @@ namespace MP3D.Tests
             Host = null;
             Assert.False(settings.GetValueAsBool("movieplayer", "usefilter0", true));
             Assert.False(settings.GetValueAsBool("mytv", "usefilter0", true));
-            Assert.True(Load(SettingsFile).VerifyConfiguration());
+            Assert.True(LoadSettings().VerifyConfiguration());
         }
 
         [Fact]
         public void StartFallsBackToDefaultsWhenTheSettingsFileFailsVerification()
         {
-            Configuration.Configuration stored = new Configuration.Configuration();
-            stored.Initialize();
+            Configuration.Configuration stored = Defaults();
             stored.LoadAutomatically = false;
-            Save(stored);
+            SaveSettings(stored);
 
             Start();
             Assert.False(new MPSettings().GetValueAsBool("movieplayer", "usefilter0", true));
-            Host.Plugin.Stop();
-
             stored.Menus.Remove(20);
-            Save(stored);
+            Host.Plugin.Stop();
+            SaveSettings(stored);
             Start();
             Assert.True(new MPSettings().GetValueAsBool("movieplayer", "usefilter0", false));
-        }
-
-        internal static Configuration.Configuration Load(string file)
-        {
-            using (FileStream stream = File.OpenRead(file))
-                return (Configuration.Configuration)new XmlSerializer(typeof(Configuration.Configuration)).Deserialize(stream);
-        }
-
-        private void Save(Configuration.Configuration settings)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
-            using (FileStream stream = File.Create(SettingsFile))
-                new XmlSerializer(typeof(Configuration.Configuration)).Serialize(stream, settings);
         }
     }
 }

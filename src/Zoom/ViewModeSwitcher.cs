@@ -37,7 +37,7 @@ namespace MP3D.Zoom
 
         public ViewModeSwitcher()
         {
-            timer = new Timer(OnTimer, null, 0, IntervalMilliseconds);
+            timer = new Timer(OnTimer, null, IntervalMilliseconds, IntervalMilliseconds);
         }
 
         #endregion Constructors
