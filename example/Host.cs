@@ -72,6 +72,8 @@ namespace MP3D.Example
                     break;
 
                 case "window":
+                    // Only the fullscreen video and TV windows show the video fullscreen.
+                    g_Player.FullScreen = words[1] == "2005" || words[1] == "602";
                     GUIWindowManager.ActivateWindow(int.Parse(words[1]));
                     break;
 

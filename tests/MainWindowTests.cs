@@ -17,7 +17,7 @@ namespace MP3D.Tests
             string attached = Run("play movie.mkv\nrender");
             Assert.Contains("PROP_LAYOUT = 3", attached);
             Assert.Contains("3D mode: False (OSD 0)", attached);
-            Run("window 0");
+            Run("window 1");
             Assert.DoesNotContain("3D mode", Render(2005));
             Assert.Contains("PROP_METHOD = 13", Run("window 2005"));
             Assert.Contains("3D mode", Render(2005));
