@@ -1,4 +1,4 @@
-using MediaPortal.Player;
+using MediaPortal.GUI.Library;
 using Xunit;
 
 namespace MP3D.Tests
@@ -13,7 +13,7 @@ namespace MP3D.Tests
             SaveSettings(settings);
             Start();
             Assert.Contains("filters: none", Run("play movie.mkv"));
-            g_Player.SeekAbsolute(600);
+            Seek(600);
 
             string enabled = Run("key D3\nrender", "y");
             Assert.Contains("Enable 3D processing", enabled);
@@ -27,7 +27,7 @@ namespace MP3D.Tests
         {
             Start();
             Run("play movie.mkv\nkey D3\nkey Right\nkey Right");
-            g_Player.SeekAbsolute(600);
+            Seek(600);
 
             string disabled = Run("hold D3 1100", "y");
             Assert.Contains("Playing movie.mkv as Video, filters: none", disabled);
@@ -42,6 +42,14 @@ namespace MP3D.Tests
             Run("play news tv\nkey D3");
 
             Assert.Contains("Playing news as TV, filters: none", Run("hold D3 1100", "y"));
+        }
+
+        /// <summary>
+        /// Plays on from that second, as the host does for a PLAYBACK_STARTED message that carries one.
+        /// </summary>
+        private static void Seek(int seconds)
+        {
+            GUIGraphicsContext.SendMessage(new GUIMessage(GUIMessage.MessageType.GUI_MSG_PLAYBACK_STARTED, 0, 0, 0, seconds, 0, null));
         }
     }
 }

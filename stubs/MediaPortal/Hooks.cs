@@ -13,14 +13,11 @@ namespace MediaPortal.Hooks
 
     public class HookEventArgs : EventArgs
     {
-        public HookEventArgs(int code, IntPtr wParam, IntPtr lParam)
+        public HookEventArgs(IntPtr wParam, IntPtr lParam)
         {
-            Code = code;
             WParam = wParam;
             LParam = lParam;
         }
-
-        public int Code { get; private set; }
 
         /// <summary>
         /// Set by a handler to swallow the event, so that it goes no further down the chain.
@@ -75,7 +72,7 @@ namespace MediaPortal.Hooks
                 chain = installed.FindAll(h => h.hookType == hookType);
             foreach (Hook hook in chain)
             {
-                HookEventArgs e = new HookEventArgs(0, wParam, lParam);
+                HookEventArgs e = new HookEventArgs(wParam, lParam);
                 HookDelegate handler = hook.HookInvoked;
                 if (handler != null)
                     handler(hook, e);

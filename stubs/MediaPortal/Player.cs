@@ -114,12 +114,6 @@ namespace MediaPortal.Player
             return true;
         }
 
-        public static void SeekAbsolute(double seconds)
-        {
-            if (Player != null)
-                Player.CurrentPosition = seconds;
-        }
-
         public static void Stop()
         {
             StopPlayer(false);

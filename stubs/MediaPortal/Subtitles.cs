@@ -105,7 +105,7 @@ namespace MediaPortal.Player.Subtitles
 
         public string GetLanguage(int i)
         {
-            return "English";
+            throw new NotSupportedException();
         }
 
         public string GetSubtitleName(int i)

@@ -71,12 +71,12 @@ namespace StereoTransformation
                 iHeight *= 2;
         }
 
+        // MP3D calls none of the members below.
+
         public void GetDefaultSize(out int iWidth, out int iHeight)
         {
-            GetOutputSize(out iWidth, out iHeight);
+            throw new NotSupportedException();
         }
-
-        // MP3D calls none of the members below.
 
         public void GetSTFConfig(out TSTFConfig settings)
         {
