@@ -59,10 +59,14 @@ namespace MP3D.Tests
         public void PropertyCommandsSetAndCycleTheFilterAndTheGuiFollows()
         {
             Configuration.Configuration settings = Defaults();
-            settings.FilterProperties.Add(5, new FilterProperty { Id = 5, PropertyType = FilterProperty.FilterPropertyTypes.Boolean, StereoscopicFilterPropertyId = TSTFConfig.PROP_STILLMODE });
-            settings.MenuCommands.Add(30, new MenuCommandPropertyCycle { Id = 30, CommandType = MenuCommand.MenuCommandType.PropertyIncrease, PropertyId = 5, HotKey = Keys.F5 });
-            settings.MenuCommands.Add(31, new MenuCommandPropertySet { Id = 31, CommandType = MenuCommand.MenuCommandType.PropertySet, PropertyId = 3, Value = 20, HotKey = Keys.F6 });
-            settings.MenuCommands.Add(32, new MenuCommandPropertySet { Id = 32, CommandType = MenuCommand.MenuCommandType.PropertySet, PropertyId = 5, Value = 7, HotKey = Keys.F7 });
+            settings.FilterProperties.Add(5, new FilterProperty { Id = 5, PropertyType = FilterProperty.FilterPropertyTypes.Boolean,
+                                                                  StereoscopicFilterPropertyId = TSTFConfig.PROP_STILLMODE });
+            settings.MenuCommands.Add(30, new MenuCommandPropertyCycle { Id = 30, PropertyId = 5, HotKey = Keys.F5,
+                                                                         CommandType = MenuCommand.MenuCommandType.PropertyIncrease });
+            settings.MenuCommands.Add(31, new MenuCommandPropertySet { Id = 31, PropertyId = 3, Value = 20, HotKey = Keys.F6,
+                                                                       CommandType = MenuCommand.MenuCommandType.PropertySet });
+            settings.MenuCommands.Add(32, new MenuCommandPropertySet { Id = 32, PropertyId = 5, Value = 7, HotKey = Keys.F7,
+                                                                       CommandType = MenuCommand.MenuCommandType.PropertySet });
             settings.GlobalCommands.AddRange(new[] { 30, 31, 32 });
             SaveSettings(settings);
             Start();

@@ -105,8 +105,10 @@ namespace MP3D.Configuration
                 CONSTS.METHOD_STEREOBRIGHT, CONSTS.METHOD_NVIDIA, CONSTS.METHOD_OPENGL, CONSTS.METHOD_SOFTPAGEFLIP,
                 CONSTS.METHOD_SHARP, CONSTS.METHOD_TRIDELITY, CONSTS.METHOD_IZ3D07GLASSES, CONSTS.METHOD_IZ3D09GLASSES,
                 CONSTS.METHOD_STEREOBRIGHTLEFT, CONSTS.METHOD_STEREOBRIGHTRIGHT, CONSTS.METHOD_DXDUALSCREEN);
-            FilterProperties.Add(3, new FilterProperty { Id = 3, PropertyType = FilterProperty.FilterPropertyTypes.Integer, StereoscopicFilterPropertyId = TSTFConfig.PROP_ADJUSTHORIZONTALLY });
-            FilterProperties.Add(4, new FilterProperty { Id = 4, PropertyType = FilterProperty.FilterPropertyTypes.Integer, StereoscopicFilterPropertyId = TSTFConfig.PROP_ADJUSTVERTICALLY });
+            FilterProperties.Add(3, new FilterProperty { Id = 3, PropertyType = FilterProperty.FilterPropertyTypes.Integer,
+                                                         StereoscopicFilterPropertyId = TSTFConfig.PROP_ADJUSTHORIZONTALLY });
+            FilterProperties.Add(4, new FilterProperty { Id = 4, PropertyType = FilterProperty.FilterPropertyTypes.Integer,
+                                                         StereoscopicFilterPropertyId = TSTFConfig.PROP_ADJUSTVERTICALLY });
 
             AddCommand(new MenuCommand { Id = 1, Name = "Back", CommandType = MenuCommand.MenuCommandType.PrevMenu });
             AddCommand(new MenuCommand { Id = 2, Name = "Mode3D", CommandType = MenuCommand.MenuCommandType.SetMode3D, HotKey = Keys.D3 });
@@ -173,7 +175,8 @@ namespace MP3D.Configuration
                 return false;
             if (CurrentProfile != 0 && !Profiles.ContainsKey(CurrentProfile) || !GlobalCommands.All(MenuCommands.ContainsKey))
                 return false;
-            if (Menus.Values.Any(m => !m.MenuCommandIds.All(MenuCommands.ContainsKey) || !m.InitialOptionValues.Values.All(MenuCommands.ContainsKey) ||
+            if (Menus.Values.Any(m => !m.MenuCommandIds.All(MenuCommands.ContainsKey) ||
+                                      !m.InitialOptionValues.Values.All(MenuCommands.ContainsKey) ||
                                       m.InitialOptionPropertyId != -1 && !FilterProperties.ContainsKey(m.InitialOptionPropertyId)))
                 return false;
             foreach (MenuCommand command in MenuCommands.Values)
@@ -190,10 +193,12 @@ namespace MP3D.Configuration
                                     FilterProperties[set.PropertyId] is FilterPropertyEnum && !FilterPropertyValues.ContainsKey(set.Value)))
                     return false;
             }
-            if (FilterProperties.Values.OfType<FilterPropertyEnum>().Any(p => !p.StereoscopicValueToFilterPropertyValueIds.Values.All(FilterPropertyValues.ContainsKey)))
+            if (FilterProperties.Values.OfType<FilterPropertyEnum>()
+                                .Any(p => !p.StereoscopicValueToFilterPropertyValueIds.Values.All(FilterPropertyValues.ContainsKey)))
                 return false;
-            if (FilterPropertyValues.Values.OfType<FilterPropertyValueEnum>().Any(v => !FilterPropertyValues.ContainsKey(v.NextPropertyValueId) ||
-                                                                                     !FilterPropertyValues.ContainsKey(v.PrevPropertyValueId)))
+            if (FilterPropertyValues.Values.OfType<FilterPropertyValueEnum>()
+                                    .Any(v => !FilterPropertyValues.ContainsKey(v.NextPropertyValueId) ||
+                                              !FilterPropertyValues.ContainsKey(v.PrevPropertyValueId)))
                 return false;
             return Profiles.Values.All(p => p.ProfileProperties.Values.All(pp => FilterProperties.ContainsKey(pp.PropertyId)));
         }
@@ -212,19 +217,21 @@ namespace MP3D.Configuration
         /// <summary>
         /// Adds an increase command with id and a decrease command with id + 1, both OSD hotkeys.
         /// </summary>
-        private void AddCycleCommands(int id, string name, int propertyId, MenuCommandPropertyCycle.CycleStep step, Keys increaseKey, Keys decreaseKey)
+        private void AddCycleCommands(int id, string name, int propertyId, MenuCommandPropertyCycle.CycleStep step,
+                                      Keys increaseKey, Keys decreaseKey)
         {
-            AddCommand(new MenuCommandPropertyCycle { Id = id, Name = "Increase" + name, CommandType = MenuCommand.MenuCommandType.PropertyIncrease,
-                                                      PropertyId = propertyId, Step = step, HotKey = increaseKey });
-            AddCommand(new MenuCommandPropertyCycle { Id = id + 1, Name = "Decrease" + name, CommandType = MenuCommand.MenuCommandType.PropertyDecrease,
-                                                      PropertyId = propertyId, Step = step, HotKey = decreaseKey });
+            AddCommand(new MenuCommandPropertyCycle { Id = id, Name = "Increase" + name, PropertyId = propertyId, Step = step,
+                                                      CommandType = MenuCommand.MenuCommandType.PropertyIncrease, HotKey = increaseKey });
+            AddCommand(new MenuCommandPropertyCycle { Id = id + 1, Name = "Decrease" + name, PropertyId = propertyId, Step = step,
+                                                      CommandType = MenuCommand.MenuCommandType.PropertyDecrease, HotKey = decreaseKey });
         }
 
         /// <summary>
         /// Adds an enumeration property with a value for each constant of that prefix, with value id
         /// firstValueId + value, linked in a ring by value, and a set command with the value's id for each.
         /// </summary>
-        private void AddEnumProperty(int id, int stereoscopicFilterPropertyId, Type constants, string prefix, int firstValueId, params int[] disabledValues)
+        private void AddEnumProperty(int id, int stereoscopicFilterPropertyId, Type constants, string prefix, int firstValueId,
+                                     params int[] disabledValues)
         {
             FilterPropertyEnum property = new FilterPropertyEnum { Id = id, StereoscopicFilterPropertyId = stereoscopicFilterPropertyId };
             FieldInfo[] fields = constants.GetFields().Where(f => f.Name.StartsWith(prefix)).OrderBy(f => (int)f.GetValue(null)).ToArray();
@@ -242,8 +249,10 @@ namespace MP3D.Configuration
                 };
                 FilterPropertyValues.Add(propertyValue.Id, propertyValue);
                 property.StereoscopicValueToFilterPropertyValueIds.Add(value, propertyValue.Id);
-                AddCommand(new MenuCommandPropertySet { Id = propertyValue.Id, Name = propertyValue.Name, CommandType = MenuCommand.MenuCommandType.PropertySet,
-                                                        PropertyId = id, Value = propertyValue.Id }).Enabled = propertyValue.Enabled;
+                MenuCommand setValue = AddCommand(new MenuCommandPropertySet { Id = propertyValue.Id, Name = propertyValue.Name, PropertyId = id,
+                                                                               Value = propertyValue.Id,
+                                                                               CommandType = MenuCommand.MenuCommandType.PropertySet });
+                setValue.Enabled = propertyValue.Enabled;
             }
             FilterProperties.Add(id, property);
         }
@@ -267,7 +276,8 @@ namespace MP3D.Configuration
         /// </summary>
         private Menu AddMenu(int id, string name, Menu.MenuTypes menuType, params int[] commandIds)
         {
-            Menu menu = new Menu { Id = id, Name = name, MenuType = menuType, InitialOptionType = Menu.MenuInitialOptionTypes.RememberLast };
+            Menu menu = new Menu { Id = id, Name = name, MenuType = menuType,
+                                   InitialOptionType = Menu.MenuInitialOptionTypes.RememberLast };
             menu.MenuCommandIds.AddRange(commandIds);
             Menus.Add(id, menu);
             AddCommand(new MenuCommandGoTo { Id = 300 + id, Name = name, CommandType = MenuCommand.MenuCommandType.GotoMenu, MenuId = id });

@@ -47,15 +47,19 @@ namespace MP3D.Configuration
             checkBoxStereoscopicMenu = AddCheckBox(layout, "StereoscopicMenu", settings.StereoscopicMenu);
             checkBoxUpdateProfile = AddCheckBox(layout, "UpdateProfile", settings.UpdateProfile);
 
-            comboBoxCurrentProfile = new ComboBox { Name = "comboBoxCurrentProfile", DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
+            comboBoxCurrentProfile = new ComboBox { Name = "comboBoxCurrentProfile", DisplayMember = "Name",
+                                                    DropDownStyle = ComboBoxStyle.DropDownList };
             Profile[] profiles = settings.Profiles.Values.Where(p => p.Enabled).ToArray();
             comboBoxCurrentProfile.Items.AddRange(profiles);
-            comboBoxCurrentProfile.SelectedItem = profiles.FirstOrDefault(p => p.Id == settings.CurrentProfile) ?? profiles.FirstOrDefault();
+            comboBoxCurrentProfile.SelectedItem = profiles.FirstOrDefault(p => p.Id == settings.CurrentProfile) ??
+                                                  profiles.FirstOrDefault();
             AddRow(layout, "CurrentProfile", comboBoxCurrentProfile);
 
-            numericParallaxStep = new NumericUpDown { Name = "numericParallaxStep", Minimum = 1, Maximum = 100, Value = Math.Max(1, Math.Min(100, settings.ParallaxStep)) };
+            numericParallaxStep = new NumericUpDown { Name = "numericParallaxStep", Minimum = 1, Maximum = 100,
+                                                      Value = Math.Max(1, Math.Min(100, settings.ParallaxStep)) };
             AddRow(layout, "ParallaxStep", numericParallaxStep);
-            numericLongPressMilliseconds = new NumericUpDown { Name = "numericLongPressMilliseconds", Minimum = 100, Maximum = 10000, Increment = 100,
+            numericLongPressMilliseconds = new NumericUpDown { Name = "numericLongPressMilliseconds", Minimum = 100, Maximum = 10000,
+                                                               Increment = 100,
                                                                Value = Math.Max(100, Math.Min(10000, settings.LongPressMilliseconds)) };
             AddRow(layout, "LongPressMilliseconds", numericLongPressMilliseconds);
 
@@ -74,7 +78,8 @@ namespace MP3D.Configuration
 
         private static CheckBox AddCheckBox(TableLayoutPanel layout, string name, bool value)
         {
-            CheckBox checkBox = new CheckBox { Name = "checkBox" + name, Text = Translations.GetByName(name), Checked = value, AutoSize = true };
+            CheckBox checkBox = new CheckBox { Name = "checkBox" + name, Text = Translations.GetByName(name), Checked = value,
+                                               AutoSize = true };
             layout.Controls.Add(checkBox);
             layout.SetColumnSpan(checkBox, 2);
             return checkBox;

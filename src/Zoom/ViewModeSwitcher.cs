@@ -81,7 +81,8 @@ namespace MP3D.Zoom
             Func<int, int, bool> isBlack = (x, y) =>
             {
                 int pixel = pixels[y * width + x];
-                return ((pixel >> 16) & 0xFF) < DarknessThreshold && ((pixel >> 8) & 0xFF) < DarknessThreshold && (pixel & 0xFF) < DarknessThreshold;
+                return ((pixel >> 16) & 0xFF) < DarknessThreshold && ((pixel >> 8) & 0xFF) < DarknessThreshold &&
+                       (pixel & 0xFF) < DarknessThreshold;
             };
             Func<int, bool> isBlackRow = y =>
             {
