@@ -263,12 +263,12 @@ namespace MP3D.Configuration
         /// </summary>
         private void AddFormatMenu(int id, string name, int propertyId, params int[] values)
         {
-            int firstValueId = ((FilterPropertyEnum)FilterProperties[propertyId]).StereoscopicValueToFilterPropertyValueIds[0];
-            Menu menu = AddMenu(id, name, Menu.MenuTypes.Dialog, values.Select(v => firstValueId + v).Concat(new[] { 1 }).ToArray());
+            SerializableDictionary<int, int> valueIds = ((FilterPropertyEnum)FilterProperties[propertyId]).StereoscopicValueToFilterPropertyValueIds;
+            Menu menu = AddMenu(id, name, Menu.MenuTypes.Dialog, values.Select(v => valueIds[v]).Concat(new[] { 1 }).ToArray());
             menu.InitialOptionType = Menu.MenuInitialOptionTypes.FromFilterProperty;
             menu.InitialOptionPropertyId = propertyId;
             foreach (int value in values)
-                menu.InitialOptionValues.Add(value, firstValueId + value);
+                menu.InitialOptionValues.Add(value, valueIds[value]);
         }
 
         /// <summary>
