@@ -29,7 +29,6 @@ namespace MP3D.Example
             "render                draw one frame: every layer and the subtitles\n" +
             "set SECTION ENTRY VALUE  change a MediaPortal setting (subtitles engine MPC-HC|FFDShow)\n" +
             "stop | end            stop playback | play to the end\n" +
-            "config                open MP3D's setup dialog\n" +
             "help | quit\n" +
             "A dialog's answer is the next line.";
 
@@ -107,10 +106,6 @@ namespace MP3D.Example
 
                 case "end":
                     g_Player.EndOfFile();
-                    break;
-
-                case "config":
-                    this.Plugin.ShowPlugin();
                     break;
 
                 case "quit":
