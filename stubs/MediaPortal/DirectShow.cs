@@ -88,7 +88,9 @@ namespace FFDShow
     {
         public void setIntParam(FFDShowConstants.FFDShowDataId param, int value)
         {
-            Console.WriteLine("FFDShow: {0} = {1}", param, value);
+            // Finalizers call in while the process shuts down, when the console may already be closed.
+            if (!Environment.HasShutdownStarted)
+                Console.WriteLine("FFDShow: {0} = {1}", param, value);
         }
     }
 }
