@@ -590,6 +590,7 @@ namespace MP3D
                 LogError("ApplyProfile", "Could not apply disabled profile");
                 return;
             }
+            Settings.CurrentProfile = profile.Id;
 
             // Each value starts from DefaultValue and is replaced by a per-media-type or
             // per-source entry when one exists. SaveGlobally properties use DefaultValue as is.
@@ -630,6 +631,7 @@ namespace MP3D
             if (calibrator != null)
             {
                 calibrator.Dispose();
+                calibrator = null;
             }
             // The old calibrator is disposed first. A new one is created only when the
             // stereoscopic menu is on, and it starts at the current output format.
@@ -960,12 +962,13 @@ namespace MP3D
             FilterWrapper.SetProperty(stereoscopicFilterPropertyId, currentValue + stepCycleNormal * directionSign);
 
             int updatedValue = FilterWrapper.GetProperty(stereoscopicFilterPropertyId);
+            int iterations = 0;
 
             // The filter may round or clamp what it is given, so the value is pushed further in
             // the same direction until the read-back changes. With step 1 from 5, it tries 6, then
-            // 6 again, then 7, 8 and so on. The loop ends only once the filter reports something
-            // other than the starting value.
-            while (updatedValue == currentValue)
+            // 6 again, then 7, 8 and so on. The loop ends once the filter reports something other
+            // than the starting value, or after 100 tries, e.g. at a limit the filter clamps to.
+            while (updatedValue == currentValue && iterations++ < 100)
             {
                 extraDelta = extraDelta + stepCycleNormal * directionSign;
                 currentValue = updatedValue;
@@ -1341,12 +1344,12 @@ namespace MP3D
             contextMenuShown = true;
             dlg.DoModal(ActiveWindowId);
             contextMenuShown = false;
-            // -1 means the dialog was closed without a choice. This is treated as done with
-            // nothing pending, so ShowMenu falls back to AfterCommandAction.
+            // -1 means the dialog was closed without a choice. Like the toggle commands, this
+            // ends the whole menu chain, so a menu that stays visible is not shown again.
             if (dlg.SelectedId == -1)
             {
                 backwardSteps = -1;
-                return true;
+                return false;
             }
 
             if (!newCommands.ContainsKey(dlg.SelectedId))

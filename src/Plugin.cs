@@ -47,9 +47,10 @@ namespace MP3D
             int intCount;
             // When the filter is found, the helper has already written the new flag and reports
             // the flag's value. When it is not found, it returns false and intCount is the first
-            // free slot. Turning a filter off that is already there still writes false through the
-            // helper and then also writes here, because the returned flag is false.
-            if (!this.GetIfMode3DIsEnabled(section, out intCount, new bool?(value)))
+            // free slot. Turning a filter off that is already there returns false too, so only a
+            // free slot is written here, and the filter keeps its name.
+            if (!this.GetIfMode3DIsEnabled(section, out intCount, new bool?(value)) &&
+                settings.GetValueAsString(section, "filter" + intCount, "undefined") == "undefined")
             {
                 settings.SetValueAsBool(section, "usefilter" + intCount, value);
                 // Writing "undefined" for a new slot turning off leaves the list looking as it did
@@ -105,9 +106,11 @@ namespace MP3D
                     bool enableSubtitle = g_Player.Player.EnableSubtitle;
                     bool paused = g_Player.Player.Paused;
                     g_Player.MediaType currentMediaType = this.GetCurrentMediaType();
+                    string fileHash = this.currentFileHash;
                     // Stop raises PlayBackStopped, which clears window, hook and currentFileHash.
-                    // That is why the hash was copied above and the window was already disposed.
+                    // That is why the window was already disposed and the hash is put back after.
                     g_Player.Stop();
+                    this.currentFileHash = fileHash;
                     this.ResumePlayer(currentFile, currentMediaType);
                     // Player can be null if resuming failed; subtitles and the position message
                     // are then skipped.

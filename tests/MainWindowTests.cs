@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows.Forms;
 using MediaPortal.GUI.Library;
 using MP3D.Configuration;
@@ -67,7 +68,9 @@ namespace MP3D.Tests
                                                                        CommandType = MenuCommand.MenuCommandType.PropertySet });
             settings.MenuCommands.Add(32, new MenuCommandPropertySet { Id = 32, PropertyId = 5, Value = 7, HotKey = Keys.F7,
                                                                        CommandType = MenuCommand.MenuCommandType.PropertySet });
-            settings.GlobalCommands.AddRange(new[] { 30, 31, 32 });
+            settings.MenuCommands.Add(33, new MenuCommandPropertyCycle { Id = 33, PropertyId = 3, HotKey = Keys.F8,
+                                                                         CommandType = MenuCommand.MenuCommandType.PropertyIncrease });
+            settings.GlobalCommands.AddRange(new[] { 30, 31, 32, 33 });
             SaveSettings(settings);
             Start();
             Run("play movie.mkv\nkey D3");
@@ -82,11 +85,18 @@ namespace MP3D.Tests
             Assert.Contains("PROP_METHOD = 12", Run("key Up"));
             Assert.Equal("SIS", GUIPropertyManager.GetProperty("#MP3D.CurrentOutputFormat"));
             Assert.Contains("PROP_METHOD = 2", Run("key Down"));
+            Run("hold D3 1100", "y");
+            Thread cycle = new Thread(() => Run("key F8")) { IsBackground = true };
+            cycle.Start();
+            Assert.True(cycle.Join(10000), "cycling without the filter does not end");
         }
 
         [Fact]
         public void MenusGoToAndBackListProfilesStartAtTheFilterValueAndSwitchTheOsd()
         {
+            Configuration.Configuration settings = Defaults();
+            settings.Menus[4].AfterCommandAction = Configuration.Menu.MenuAfterCommandActions.Visible;
+            SaveSettings(settings);
             Start();
             Run("play movie.mkv\nkey D3");
 
@@ -100,6 +110,7 @@ namespace MP3D.Tests
             Assert.Contains("(OSD 20)", Run("key V\nrender"));
             Assert.Contains("PROP_ADJUSTVERTICALLY = 4", Run("key Up"));
             Assert.Contains("(OSD 21)", Run("key H\nrender"));
+            Assert.Single(Run("key M", "6", "", "2").Split('\n'), line => line.Contains("== Settings =="));
         }
 
         [Fact]
@@ -109,11 +120,11 @@ namespace MP3D.Tests
             Run("play movie.mkv\nkey D3");
 
             Assert.Contains("PROP_METHOD = 39", Run("key M", "2"));
-            Run("key Right\nkey M", "6", "1");
+            Assert.Contains("2. Profile: Anaglyph [MP3D\\option_enabled.png]", Run("key Right\nkey M", "6", "1"));
             Restart();
-            Profile saved = LoadSettings().Profiles[1];
-            Assert.Equal(4, saved.ProfileProperties[3].DefaultValue);
-            Assert.Equal(39, ((ProfilePropertyPerMediaType)saved.ProfileProperties[2]).Value[MediaPortal.Player.g_Player.MediaType.Video]);
+            Profile saved = LoadSettings().Profiles[2];
+            Assert.Equal(39, saved.ProfileProperties[2].DefaultValue);
+            Assert.Equal(4, ((ProfilePropertyPerMediaType)saved.ProfileProperties[3]).Value[MediaPortal.Player.g_Player.MediaType.Video]);
             Assert.Equal(3, ((ProfilePropertyPerSource)saved.ProfileProperties[1]).Value["movie.mkv"]);
 
             string applied = Run("play movie.mkv");

@@ -45,6 +45,7 @@ namespace MP3D.Tests
             Host = null;
             Assert.False(settings.GetValueAsBool("movieplayer", "usefilter0", true));
             Assert.False(settings.GetValueAsBool("mytv", "usefilter0", true));
+            Assert.Equal("3dtv.at Stereo Transformation", settings.GetValueAsString("movieplayer", "filter0", null));
             Assert.True(LoadSettings().VerifyConfiguration());
         }
 

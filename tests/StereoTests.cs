@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -106,6 +107,9 @@ namespace MP3D.Tests
             Assert.Equal(7, filter.GetProperty(19));
             filter.Deinterlace = false;
             Assert.Equal(6, filter.GetProperty(19));
+            Assert.ThrowsAny<Exception>(() => filter.GetProperty(99));
+            Assert.ThrowsAny<Exception>(() => filter.SetProperty(99, 1));
+            Assert.Equal(16, filter.HorizontalParallax);
 
             StereoscopicFilter missing = new StereoscopicFilter(new FilterGraph());
             Assert.False(missing.Initialized || missing.SetProperty(11, 4) || missing.IncreaseHorizontalParallax());

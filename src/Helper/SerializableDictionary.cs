@@ -69,7 +69,7 @@ namespace MP3D.Helper
 					value = (TValue) valueSerializer.Deserialize(reader);
 				}
 
-				if (isKeyAnAttribute && !isValueAnAttribute)
+				if (!isValueAnAttribute)
 				{
 					reader.ReadEndElement();
 				}
@@ -81,8 +81,7 @@ namespace MP3D.Helper
 					this.Add(key, value);
 				}
 
-				// With a <key> element, this closes what is left open: the <item>, or the <value> when the
-				// value is an element too.
+				// With a <key> element, this closes the <item>.
 				if (!isKeyAnAttribute)
 				{
 					reader.ReadEndElement();

@@ -322,8 +322,14 @@ namespace MP3D.Stereoscopic
       Processing = true;
       int property;
       var config = (ISTFConfig) filter;
-      config.GetSTFProperty(propertyId, out property);
-      Processing = false;
+      try
+      {
+        config.GetSTFProperty(propertyId, out property);
+      }
+      finally
+      {
+        Processing = false;
+      }
 
       return property;
     }
@@ -466,8 +472,14 @@ namespace MP3D.Stereoscopic
 
       Processing = true;
       var config = (ISTFConfig) filter;
-      config.SetSTFProperty(propertyId, propertyValue);
-      Processing = false;
+      try
+      {
+        config.SetSTFProperty(propertyId, propertyValue);
+      }
+      finally
+      {
+        Processing = false;
+      }
 
       return true;
     }

@@ -187,11 +187,11 @@ namespace MP3D.Subtitles
                     base.Render(subsRect, frameRect);
                     subsRect.X = subsRect.Width - hp;
                     // Moves on by half the width and takes back 2*hp, which undoes the first shift
-                    // and applies the opposite one. With X 0, width 1920 and hp 10, the first X is
-                    // 10 and the second is 950.
+                    // and applies the opposite one, and likewise 2*vp vertically. With X 0, width
+                    // 1920 and hp 10, the first X is 10 and the second is 950.
                     frameRect.X += frameRect.Width - (hp * 2);
-                    subsRect.Y += vp;
-                    frameRect.Y += vp;
+                    subsRect.Y += vp * 2;
+                    frameRect.Y += vp * 2;
                     base.Render(subsRect, frameRect);
                     break;
 
