@@ -1348,7 +1348,6 @@ namespace MP3D
             // ends the whole menu chain, so a menu that stays visible is not shown again.
             if (dlg.SelectedId == -1)
             {
-                backwardSteps = -1;
                 return false;
             }
 
