@@ -34,7 +34,7 @@ namespace MP3D
 
         public Plugin()
         {
-            Log.Debug("MP3D Started", new object[0]);
+            Log.Debug("MP3D Started");
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace MP3D
             // the flag's value. When it is not found, it returns false and intCount is the first
             // free slot. Turning a filter off that is already there returns false too, so only a
             // free slot is written here, and the filter keeps its name.
-            if (!this.GetIfMode3DIsEnabled(section, out intCount, new bool?(value)) &&
+            if (!this.GetIfMode3DIsEnabled(section, out intCount, value) &&
                 settings.GetValueAsString(section, "filter" + intCount, "undefined") == "undefined")
             {
                 settings.SetValueAsBool(section, "usefilter" + intCount, value);
@@ -104,7 +104,6 @@ namespace MP3D
                     string currentFile = g_Player.CurrentFile;
                     int currentSubtitleStream = g_Player.Player.CurrentSubtitleStream;
                     bool enableSubtitle = g_Player.Player.EnableSubtitle;
-                    bool paused = g_Player.Player.Paused;
                     g_Player.MediaType currentMediaType = this.GetCurrentMediaType();
                     string fileHash = this.currentFileHash;
                     // Stop raises PlayBackStopped, which clears window, hook and currentFileHash.
@@ -131,13 +130,13 @@ namespace MP3D
                     // Param1 = 1 on this target id is handled by OnGuiWindowManagerReceivers,
                     // which reattaches to the active window. It is posted through the thread queue
                     // so that it runs after the restart settles.
-                    GUIMessage receivedMessage = new GUIMessage {
+                    GUIMessage reattachMessage = new GUIMessage {
                         Message = GUIMessage.MessageType.GUI_MSG_SETFOCUS,
                         SendToTargetWindow = true,
-                        TargetWindowId = 0x48947,
+                        TargetWindowId = 297287,
                         Param1 = 1
                     };
-                    GUIWindowManager.SendThreadMessage(receivedMessage);
+                    GUIWindowManager.SendThreadMessage(reattachMessage);
                 }
             }
         }
@@ -173,7 +172,6 @@ namespace MP3D
                     string currentFile = g_Player.CurrentFile;
                     int currentSubtitleStream = g_Player.Player.CurrentSubtitleStream;
                     bool enableSubtitle = g_Player.Player.EnableSubtitle;
-                    bool paused = g_Player.Player.Paused;
                     g_Player.MediaType currentMediaType = this.GetCurrentMediaType();
                     g_Player.Stop();
                     this.ResumePlayer(currentFile, currentMediaType);
@@ -187,12 +185,12 @@ namespace MP3D
                         GUIGraphicsContext.SendMessage(message);
                     }
                     // Unlike the disable path, SendToTargetWindow is not set here.
-                    GUIMessage receivedMessage = new GUIMessage {
+                    GUIMessage reattachMessage = new GUIMessage {
                         Message = GUIMessage.MessageType.GUI_MSG_SETFOCUS,
-                        TargetWindowId = 0x48947,
+                        TargetWindowId = 297287,
                         Param1 = 1
                     };
-                    GUIWindowManager.SendThreadMessage(receivedMessage);
+                    GUIWindowManager.SendThreadMessage(reattachMessage);
                 }
             }
         }
@@ -233,7 +231,7 @@ namespace MP3D
         /// intCount ends at the match or at the first free slot. A gap in the numbering ends the
         /// scan early.
         /// </summary>
-        private bool GetIfMode3DIsEnabled(string section, out int intCount, bool? newValue = new bool?())
+        private bool GetIfMode3DIsEnabled(string section, out int intCount, bool? newValue = null)
         {
             Settings settings = new MPSettings();
             intCount = 0;
@@ -287,7 +285,7 @@ namespace MP3D
                 {
                     stream.Close();
                 }
-                Log.Warn(exception.ToString(), new object[0]);
+                Log.Warn(exception.ToString());
                 return false;
             }
             return true;
@@ -300,13 +298,13 @@ namespace MP3D
         }
 
         /// <summary>
-        /// Attaches the 3D window only when the id is 0x7d5 or 0x25a and either a video or TV is
+        /// Attaches the 3D window only when the id is 2005 or 602 and either a video or TV is
         /// playing. Otherwise it detaches, provided no video or TV is playing, the id repeats the
         /// previous window or is 0, or playback is not fullscreen.
         /// </summary>
         private void OnActivateWindow(int windowId)
         {
-            if (((windowId != 0x7d5) && (windowId != 0x25a)) || ((!g_Player.HasVideo || !g_Player.IsVideo) && !g_Player.IsTV))
+            if (((windowId != 2005) && (windowId != 602)) || ((!g_Player.HasVideo || !g_Player.IsVideo) && !g_Player.IsTV))
             {
                 if ((!g_Player.HasVideo && !g_Player.IsTV) || ((windowId == this.prevWindow) || ((windowId == 0) || !g_Player.FullScreen)))
                 {
@@ -356,7 +354,7 @@ namespace MP3D
         }
 
         /// <summary>
-        /// Messages from this plugin are marked by target id 0x48947 and SETFOCUS. Param1 = 0
+        /// Messages from this plugin are marked by target id 297287 and SETFOCUS. Param1 = 0
         /// carries a MenuCommand in Object; Param1 = 1 asks for a reattach. The window hands over
         /// its hotkey commands as GUI_MSG_USER addressed to its own id, with the MenuCommand in
         /// Object.
@@ -367,7 +365,7 @@ namespace MP3D
             {
                 this.window.ExecuteCommand((MenuCommand) message.Object);
             }
-            if ((message.TargetWindowId == 0x48947) && (message.Message == GUIMessage.MessageType.GUI_MSG_SETFOCUS))
+            if ((message.TargetWindowId == 297287) && (message.Message == GUIMessage.MessageType.GUI_MSG_SETFOCUS))
             {
                 switch (message.Param1)
                 {
@@ -450,19 +448,19 @@ namespace MP3D
                     PropertyInfo property = type.GetProperty("Navigator", BindingFlags.Static | BindingFlags.Public);
                     if (property != null)
                     {
-                        object obj2 = property.GetValue(null, null);
-                        if (obj2 != null)
+                        object navigator = property.GetValue(null, null);
+                        if (navigator != null)
                         {
-                            PropertyInfo info2 = obj2.GetType().GetProperty("Channel");
-                            if (info2 != null)
+                            PropertyInfo channelProperty = navigator.GetType().GetProperty("Channel");
+                            if (channelProperty != null)
                             {
-                                object obj3 = info2.GetValue(obj2, null);
-                                if (obj3 != null)
+                                object channel = channelProperty.GetValue(navigator, null);
+                                if (channel != null)
                                 {
-                                    MethodInfo info3 = type.GetMethod("ViewChannel", BindingFlags.Static | BindingFlags.Public);
-                                    if (info3 != null)
+                                    MethodInfo viewChannel = type.GetMethod("ViewChannel", BindingFlags.Static | BindingFlags.Public);
+                                    if (viewChannel != null)
                                     {
-                                        info3.Invoke(null, new object[] { obj3 });
+                                        viewChannel.Invoke(null, new object[] { channel });
                                     }
                                 }
                             }

@@ -171,8 +171,6 @@ namespace MediaPortal.Player
         public int CurrentSubtitleStream { get; set; }
 
         public bool EnableSubtitle { get; set; }
-
-        public bool Paused { get; set; }
     }
 
     /// <summary>
