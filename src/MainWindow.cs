@@ -1119,12 +1119,11 @@ namespace MP3D
 
         private void OnViewModeSwitcherCrop(int left, int top, int right, int bottom)
         {
-            // Argument order and filter ids differ: left goes to 7, top to 9, right to 8 and
-            // bottom to 10.
-            FilterWrapper.SetProperty(7, left);
-            FilterWrapper.SetProperty(9, top);
-            FilterWrapper.SetProperty(8, right);
-            FilterWrapper.SetProperty(10, bottom);
+            // The filter's crop ids run left, right, top, bottom, unlike the argument order.
+            FilterWrapper.SetProperty(TSTFConfig.PROP_CROPLEFT, left);
+            FilterWrapper.SetProperty(TSTFConfig.PROP_CROPTOP, top);
+            FilterWrapper.SetProperty(TSTFConfig.PROP_CROPRIGHT, right);
+            FilterWrapper.SetProperty(TSTFConfig.PROP_CROPBOTTOM, bottom);
         }
 
         private void SaveProperty(FilterProperty property)

@@ -3,6 +3,7 @@ using System.Reflection;
 
 using MediaPortal.GUI.Library;
 using MediaPortal.Dialogs;
+using MP3D.Stereoscopic;
 
 namespace MP3D.Calibration
 {
@@ -86,8 +87,8 @@ namespace MP3D.Calibration
 		}
 
 		/// <summary>
-		/// Formats 13 and 14 halve horizontal zoom and put the second view in the right half.
-		/// Formats 15 and 16 do the same vertically. The origin offset is halved too, because it is
+		/// Side by side halves horizontal zoom and puts the second view in the right half. Over/under
+		/// does the same vertically. The origin offset is halved too, because it is
 		/// scaled by the halved zoom. For example, Width 1920 and OffsetX 10 give SecondOffsetX 960
 		/// + 5 = 965.
 		/// </summary>
@@ -95,8 +96,8 @@ namespace MP3D.Calibration
 		{
 			switch (OutputFormat)
 			{
-				case 13:
-				case 14:
+				case CONSTS.METHOD_SIDEBYSIDE1:
+				case CONSTS.METHOD_SIDEBYSIDE2:
 					GUIGraphicsContext.ZoomHorizontal = originalZoomHorizontal/2;
 					GUIGraphicsContext.ZoomVertical = originalZoomVertical;
                     FirstOffsetX = originalOffsetX;
@@ -104,8 +105,8 @@ namespace MP3D.Calibration
 					SecondOffsetX = GUIGraphicsContext.Width/2 + originalOffsetX/2;
 					SecondOffsetY = originalOffsetY;
 					break;
-				case 15:
-				case 16:
+				case CONSTS.METHOD_OVERUNDER1:
+				case CONSTS.METHOD_OVERUNDER2:
 					GUIGraphicsContext.ZoomHorizontal = originalZoomHorizontal;
 					GUIGraphicsContext.ZoomVertical = originalZoomVertical/2;
 					FirstOffsetX = originalOffsetX;

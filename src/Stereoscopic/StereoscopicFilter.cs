@@ -64,8 +64,8 @@ namespace MP3D.Stereoscopic
         Processing = true;
         var config = (ISTFConfig) filter;
         int property;
-        config.GetSTFProperty(27, out property);
-        var usesDxva = (property & 512) == 512;
+        config.GetSTFProperty(TSTFConfig.PROP_PERFFLAGS, out property);
+        var usesDxva = (property & TSTFConfig.PERFFLAGS_USEDXVA2) == TSTFConfig.PERFFLAGS_USEDXVA2;
         Processing = false;
 
         return usesDxva;
@@ -78,11 +78,11 @@ namespace MP3D.Stereoscopic
         Processing = true;
         var config = (ISTFConfig) filter;
         int property;
-        config.GetSTFProperty(27, out property);
+        config.GetSTFProperty(TSTFConfig.PROP_PERFFLAGS, out property);
         // Read-modify-write keeps the other bits of property 27. Example: 0x80201 with false
         // becomes 0x80001.
-        property = value ? property | 512 : property & ~512;
-        config.SetSTFProperty(27, property);
+        property = value ? property | TSTFConfig.PERFFLAGS_USEDXVA2 : property & ~TSTFConfig.PERFFLAGS_USEDXVA2;
+        config.SetSTFProperty(TSTFConfig.PROP_PERFFLAGS, property);
         Processing = false;
       }
     }
@@ -97,8 +97,8 @@ namespace MP3D.Stereoscopic
         Processing = true;
         var config = (ISTFConfig) filter;
         int property;
-        config.GetSTFProperty(19, out property);
-        var usesDeinterlacing = (property & 1) == 1;
+        config.GetSTFProperty(TSTFConfig.PROP_FLAGS1, out property);
+        var usesDeinterlacing = (property & TSTFConfig.FLAGS_DEINTERLACE) == TSTFConfig.FLAGS_DEINTERLACE;
         Processing = false;
 
         return usesDeinterlacing;
@@ -111,9 +111,9 @@ namespace MP3D.Stereoscopic
         Processing = true;
         var config = (ISTFConfig) filter;
         int property;
-        config.GetSTFProperty(19, out property);
-        property = value ? property | 1 : property & ~1;
-        config.SetSTFProperty(19, property);
+        config.GetSTFProperty(TSTFConfig.PROP_FLAGS1, out property);
+        property = value ? property | TSTFConfig.FLAGS_DEINTERLACE : property & ~TSTFConfig.FLAGS_DEINTERLACE;
+        config.SetSTFProperty(TSTFConfig.PROP_FLAGS1, property);
         Processing = false;
       }
     }
@@ -157,7 +157,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.GetSTFProperty(11, out horizontalParallax);
+        config.GetSTFProperty(TSTFConfig.PROP_ADJUSTHORIZONTALLY, out horizontalParallax);
         Processing = false;
 
         return horizontalParallax;
@@ -169,7 +169,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.SetSTFProperty(11, value);
+        config.SetSTFProperty(TSTFConfig.PROP_ADJUSTHORIZONTALLY, value);
         Processing = false;
         // The old value is the field cache, i.e. the last value read or written through this
         // property, not a fresh read. The event fires after the filter write and before the cache
@@ -193,7 +193,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.GetSTFProperty(2, out outputFormat);
+        config.GetSTFProperty(TSTFConfig.PROP_METHOD, out outputFormat);
         Processing = false;
 
         return outputFormat;
@@ -205,7 +205,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.SetSTFProperty(2, value);
+        config.SetSTFProperty(TSTFConfig.PROP_METHOD, value);
         Processing = false;
         OnOutputFormatChanged(outputFormat, value);
         outputFormat = value;
@@ -228,7 +228,7 @@ namespace MP3D.Stereoscopic
         Processing = true;
         int property;
         var config = (ISTFConfig) filter;
-        config.GetSTFProperty(0, out property);
+        config.GetSTFProperty(TSTFConfig.PROP_LAYOUT, out property);
         Processing = false;
 
         return property;
@@ -241,7 +241,7 @@ namespace MP3D.Stereoscopic
         // Unlike the parallax and output format setters, this raises no change event.
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.SetSTFProperty(0, value);
+        config.SetSTFProperty(TSTFConfig.PROP_LAYOUT, value);
         Processing = false;
       }
     }
@@ -256,9 +256,9 @@ namespace MP3D.Stereoscopic
         Processing = true;
         var config = (ISTFConfig) filter;
         int property;
-        config.GetSTFProperty(27, out property);
-        // Read-only bit 524288 (0x80000) of the same property 27 that Dxva uses.
-        var supportsDxva = (property & 524288) == 524288;
+        config.GetSTFProperty(TSTFConfig.PROP_PERFFLAGS, out property);
+        // A read-only bit of the same property that Dxva uses.
+        var supportsDxva = (property & TSTFConfig.PERFFLAGS_DXVA2SUPPORTED) == TSTFConfig.PERFFLAGS_DXVA2SUPPORTED;
         Processing = false;
 
         return supportsDxva;
@@ -274,7 +274,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.GetSTFProperty(12, out verticalParallax);
+        config.GetSTFProperty(TSTFConfig.PROP_ADJUSTVERTICALLY, out verticalParallax);
         Processing = false;
 
         return verticalParallax;
@@ -286,7 +286,7 @@ namespace MP3D.Stereoscopic
 
         Processing = true;
         var config = (ISTFConfig) filter;
-        config.SetSTFProperty(12, value);
+        config.SetSTFProperty(TSTFConfig.PROP_ADJUSTVERTICALLY, value);
         Processing = false;
         OnVerticalParallaxChanged(verticalParallax, value);
         verticalParallax = value;
@@ -450,21 +450,21 @@ namespace MP3D.Stereoscopic
       if (!Initialized || Processing)
         return false;
 
-      // Ids 2, 11 and 12 go through their properties so the change events fire and the caches
-      // update. Other ids are written directly, with no event.
-      if (propertyId == 2)
+      // The output format and parallax ids go through their properties so the change events fire
+      // and the caches update. Other ids are written directly, with no event.
+      if (propertyId == TSTFConfig.PROP_METHOD)
       {
         OutputFormat = propertyValue;
         return true;
       }
 
-      if (propertyId == 11)
+      if (propertyId == TSTFConfig.PROP_ADJUSTHORIZONTALLY)
       {
         HorizontalParallax = propertyValue;
         return true;
       }
 
-      if (propertyId == 12)
+      if (propertyId == TSTFConfig.PROP_ADJUSTVERTICALLY)
       {
         VerticalParallax = propertyValue;
         return true;

@@ -4,6 +4,8 @@ using FFDShow;
 
 using MediaPortal.Player.Subtitles;
 
+using MP3D.Stereoscopic;
+
 namespace MP3D.Subtitles
 {
     /// <summary>
@@ -162,8 +164,8 @@ namespace MP3D.Subtitles
 
             switch(OutputFormat)
             {
-                case 15:
-                case 16:
+                case CONSTS.METHOD_OVERUNDER1:
+                case CONSTS.METHOD_OVERUNDER2:
                     // vertical split - top and bottom
                     subsRect.Y = vp;
                     subsRect.Height = subsRect.Height / 2;
@@ -175,8 +177,8 @@ namespace MP3D.Subtitles
                     base.Render(subsRect, frameRect);
                     break;
 
-                case 13:
-                case 14:
+                case CONSTS.METHOD_SIDEBYSIDE1:
+                case CONSTS.METHOD_SIDEBYSIDE2:
                     // left and right
                     subsRect.X += hp;
                     frameRect.X += hp;
