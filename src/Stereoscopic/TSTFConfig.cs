@@ -234,7 +234,7 @@ namespace MP3D.Stereoscopic
         /// parameterless constructor, and this one is needed to fill iSize and the non-zero
         /// defaults.
         /// </summary>
-        public TSTFConfig(string LOLEMPTY)
+        public TSTFConfig(string unused)
         {
             iSize = Marshal.SizeOf(typeof(TSTFConfig));
             iLayout = 0;

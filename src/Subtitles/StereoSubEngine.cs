@@ -137,7 +137,7 @@ namespace MP3D.Subtitles
     {
         #region Variables
 
-        private int i;
+        private int renderCount;
 
         #endregion
 
@@ -160,7 +160,7 @@ namespace MP3D.Subtitles
             int vp = (int)((VerticalParallax / 2.0) * ((double)subsRect.Height / (VideoHeight == 0 ? 1 : VideoHeight)));
 
             // The first two calls return without drawing anything.
-            if(i++ <= 1) return;
+            if(renderCount++ <= 1) return;
 
             switch(OutputFormat)
             {
