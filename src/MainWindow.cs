@@ -176,8 +176,7 @@ namespace MP3D
                 {
                     if (c != null)
                     {
-                        GUIControl control = c;
-                        GUIWindowManager.GetWindow(ActiveWindowId).Remove(control.GetID);
+                        GUIWindowManager.GetWindow(ActiveWindowId).Remove(c.GetID);
                         c.WindowId = GetID;
                         c.ParentID = GetID;
                     }
@@ -239,8 +238,7 @@ namespace MP3D
                 // There is no built in way to do this, so need to hack.
                 if (g_Player.Player is VideoPlayerVMR7)
                 {
-                    VideoPlayerVMR7 player = (VideoPlayerVMR7)g_Player.Player;
-                    graphBuilderInfo = player.GetType().GetField("graphBuilder",
+                    graphBuilderInfo = g_Player.Player.GetType().GetField("graphBuilder",
                                                                  BindingFlags.NonPublic | BindingFlags.Instance |
                                                                  BindingFlags.Public);
                 }
@@ -258,8 +256,7 @@ namespace MP3D
                     return false;
                 }
 
-                object graphBuilderInstance = graphBuilderInfo.GetValue(g_Player.Player);
-                IGraphBuilder graphBuilder = (IGraphBuilder)graphBuilderInstance;
+                IGraphBuilder graphBuilder = (IGraphBuilder)graphBuilderInfo.GetValue(g_Player.Player);
 
                 FilterWrapper = new StereoscopicFilter(graphBuilder);
                 // Handlers are attached before UpdateSubtitles, because it pushes the current
@@ -541,7 +538,7 @@ namespace MP3D
             OnVerticalParallaxChanged(this, eventArgsVerticalParallax);
         }
 
-        #endregion Methods
+        #endregion Overrides
 
         #region Private Methods
 
@@ -804,16 +801,16 @@ namespace MP3D
                     // profile is still saved below.
                     if (filterPropertyEnum.StereoscopicValueToFilterPropertyValueIds.ContainsKey(currentValue))
                     {
-                        int currentPropertyValuedId =
+                        int currentPropertyValueId =
                             filterPropertyEnum.StereoscopicValueToFilterPropertyValueIds[currentValue];
-                        if (!(Settings.FilterPropertyValues[currentPropertyValuedId] is FilterPropertyValueEnum))
+                        if (!(Settings.FilterPropertyValues[currentPropertyValueId] is FilterPropertyValueEnum))
                         {
                             LogWarn("ExecuteCommandPropertyCycle", "PropertyId {0} is not of type FilterPropertyValueEnum",
-                                currentPropertyValuedId);
+                                currentPropertyValueId);
                             return true;
                         }
                         FilterPropertyValueEnum currentFilterPropertyValue =
-                            (FilterPropertyValueEnum)(Settings.FilterPropertyValues[currentPropertyValuedId]);
+                            (FilterPropertyValueEnum)(Settings.FilterPropertyValues[currentPropertyValueId]);
 
                         int newValueId = currentFilterPropertyValue.NextPropertyValueId;
                         FilterPropertyValue newFilterPropertyValue = null;
@@ -1207,16 +1204,16 @@ namespace MP3D
 
             Dictionary<int, MenuCommand> newCommands = new Dictionary<int, MenuCommand>();
 
-            int initialValue = -1;
+            int initialCommandId = -1;
             // The current filter value is mapped through InitialOptionValues to a command id. That
             // command is preselected when it is added below.
             if (menu.InitialOptionType == Menu.MenuInitialOptionTypes.FromFilterProperty && menu.InitialOptionPropertyId > -1)
             {
-                int stereoscopicPropertyValue = Settings.FilterProperties[menu.InitialOptionPropertyId].StereoscopicFilterPropertyId;
-                int currentValue = FilterWrapper.GetProperty(stereoscopicPropertyValue);
+                int stereoscopicFilterPropertyId = Settings.FilterProperties[menu.InitialOptionPropertyId].StereoscopicFilterPropertyId;
+                int currentValue = FilterWrapper.GetProperty(stereoscopicFilterPropertyId);
                 if (menu.InitialOptionValues.ContainsKey(currentValue))
                 {
-                    initialValue = menu.InitialOptionValues[currentValue];
+                    initialCommandId = menu.InitialOptionValues[currentValue];
                 }
             }
 
@@ -1224,7 +1221,7 @@ namespace MP3D
             // profile gets the enabled icon.
             if (menu.MenuType == Menu.MenuTypes.DialogWithProfiles && Settings.Profiles.Count > 1)
             {
-                int commandIds = -1;
+                int profileCommandId = -1;
                 foreach (KeyValuePair<int, Profile> entry in Settings.Profiles)
                 {
                     Profile profile = entry.Value;
@@ -1242,7 +1239,7 @@ namespace MP3D
                     dlg.Add(item);
                     MenuCommandApplyProfile command = new MenuCommandApplyProfile
                     {
-                        Id = commandIds--,
+                        Id = profileCommandId--,
                         CommandType = MenuCommand.MenuCommandType.ApplyProfile,
                         Enabled = true,
                         ProfileId = profile.Id,
@@ -1327,7 +1324,7 @@ namespace MP3D
                     GUIListItem item = new GUIListItem(description) { IconImage = fileName };
                     dlg.Add(item);
                     newCommands.Add(newCommands.Count + 1, command);
-                    if (command.Id == initialValue)
+                    if (command.Id == initialCommandId)
                     {
                         // InitialOption is a zero-based label index, while Count is the 1-based
                         // key just added. The third item added gives 2, and profile items count
