@@ -75,16 +75,16 @@ namespace MP3D
         /// </summary>
         public void Disable3DProcessing()
         {
-            GUIDialogYesNo window = (GUIDialogYesNo) GUIWindowManager.GetWindow(100);
-            if (window != null)
+            GUIDialogYesNo dialog = (GUIDialogYesNo) GUIWindowManager.GetWindow(100);
+            if (dialog != null)
             {
                 this.popupIsShown = true;
-                window.SetHeading(Translations.GetByName("DlgDisable3DProcessingHeading"));
-                window.SetLine(1, Translations.GetByName("DlgDisable3DProcessingLine1"));
-                window.SetLine(2, Translations.GetByName("DlgDisable3DProcessingLine2"));
-                window.DoModal(GUIWindowManager.ActiveWindow);
+                dialog.SetHeading(Translations.GetByName("DlgDisable3DProcessingHeading"));
+                dialog.SetLine(1, Translations.GetByName("DlgDisable3DProcessingLine1"));
+                dialog.SetLine(2, Translations.GetByName("DlgDisable3DProcessingLine2"));
+                dialog.DoModal(GUIWindowManager.ActiveWindow);
                 this.popupIsShown = false;
-                if (window.IsConfirmed)
+                if (dialog.IsConfirmed)
                 {
                     // Keep the window's settings and file hash before tearing it down, so they
                     // survive the restart.
@@ -147,16 +147,16 @@ namespace MP3D
         /// </summary>
         public void Enable3DProcessing()
         {
-            GUIDialogYesNo window = (GUIDialogYesNo) GUIWindowManager.GetWindow(100);
-            if (window != null)
+            GUIDialogYesNo dialog = (GUIDialogYesNo) GUIWindowManager.GetWindow(100);
+            if (dialog != null)
             {
                 this.popupIsShown = true;
-                window.SetHeading(Translations.GetByName("DlgEnable3DProcessingHeading"));
-                window.SetLine(1, Translations.GetByName("DlgEnable3DProcessingLine1"));
-                window.SetLine(2, Translations.GetByName("DlgEnable3DProcessingLine2"));
-                window.DoModal(GUIWindowManager.ActiveWindow);
+                dialog.SetHeading(Translations.GetByName("DlgEnable3DProcessingHeading"));
+                dialog.SetLine(1, Translations.GetByName("DlgEnable3DProcessingLine1"));
+                dialog.SetLine(2, Translations.GetByName("DlgEnable3DProcessingLine2"));
+                dialog.DoModal(GUIWindowManager.ActiveWindow);
                 this.popupIsShown = false;
-                if (window.IsConfirmed)
+                if (dialog.IsConfirmed)
                 {
                     if (this.window != null)
                     {
