@@ -128,21 +128,25 @@ namespace MP3D.Configuration
             AddMenu(2, "SourceFormats", Menu.MenuTypes.Dialog, 314, 315, 316, 317, 318, 1);
             AddMenu(3, "OutputFormats", Menu.MenuTypes.Dialog, 305, 306, 307, 308, 309, 310, 311, 312, 313, 1);
             AddMenu(4, "Settings", Menu.MenuTypes.Dialog, 4, 5, 6, 7, 1);
-            int[] devices = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 51, 52, 53 };
-            AddFormatMenu(5, "OutputBasic", 2, 0, 1, 2);
-            AddFormatMenu(6, "OutputSideBySideOverUnder", 2, Enumerable.Range(13, 4).ToArray());
-            AddFormatMenu(7, "OutputInterleaved", 2, Enumerable.Range(17, 6).ToArray());
-            AddFormatMenu(8, "OutputPureAnaglyph", 2, Enumerable.Range(23, 4).ToArray());
-            AddFormatMenu(9, "OutputGreyAnaglyph", 2, Enumerable.Range(27, 6).ToArray());
-            AddFormatMenu(10, "OutputShadedAnaglyph", 2, Enumerable.Range(33, 6).ToArray());
-            AddFormatMenu(11, "OutputColourAnaglyph", 2, Enumerable.Range(39, 6).ToArray());
-            AddFormatMenu(12, "OutputOptimizedAnaglyph", 2, Enumerable.Range(45, 6).ToArray());
-            AddFormatMenu(13, "OutputDevices", 2, devices);
-            AddFormatMenu(14, "SourceBasic", 1, 0, 7, 8, 9);
-            AddFormatMenu(15, "SourceSideBySide", 1, 3, 4);
-            AddFormatMenu(16, "SourceOverUnder", 1, 5, 6);
-            AddFormatMenu(17, "SourceInterleaved", 1, 1, 2);
-            AddFormatMenu(18, "SourceTiledSequential", 1, 10, 11, 12, 13);
+            AddFormatMenu(5, "OutputBasic", 2, CONSTS.METHOD_SOURCE, CONSTS.METHOD_MONOSCOPIC1, CONSTS.METHOD_MONOSCOPIC2);
+            AddFormatMenu(6, "OutputSideBySideOverUnder", 2, Enumerable.Range(CONSTS.METHOD_SIDEBYSIDE1, 4).ToArray());
+            AddFormatMenu(7, "OutputInterleaved", 2, Enumerable.Range(CONSTS.METHOD_INTERLEAVED1, 6).ToArray());
+            AddFormatMenu(8, "OutputPureAnaglyph", 2, Enumerable.Range(CONSTS.METHOD_PUREANA1, 4).ToArray());
+            AddFormatMenu(9, "OutputGreyAnaglyph", 2, Enumerable.Range(CONSTS.METHOD_GREYANA1, 6).ToArray());
+            AddFormatMenu(10, "OutputShadedAnaglyph", 2, Enumerable.Range(CONSTS.METHOD_SHADEANA1, 6).ToArray());
+            AddFormatMenu(11, "OutputColourAnaglyph", 2, Enumerable.Range(CONSTS.METHOD_COLORANA1, 6).ToArray());
+            AddFormatMenu(12, "OutputOptimizedAnaglyph", 2, Enumerable.Range(CONSTS.METHOD_OPTANA1, 6).ToArray());
+            AddFormatMenu(13, "OutputDevices", 2, CONSTS.METHOD_DUALOUTPUT, CONSTS.METHOD_STEREOBRIGHT, CONSTS.METHOD_NVIDIA,
+                CONSTS.METHOD_OPENGL, CONSTS.METHOD_SOFTPAGEFLIP, CONSTS.METHOD_SHARP, CONSTS.METHOD_TRIDELITY,
+                CONSTS.METHOD_IZ3D07GLASSES, CONSTS.METHOD_IZ3D09GLASSES, CONSTS.METHOD_SIS, CONSTS.METHOD_STEREOBRIGHTLEFT,
+                CONSTS.METHOD_STEREOBRIGHTRIGHT, CONSTS.METHOD_DXDUALSCREEN);
+            AddFormatMenu(14, "SourceBasic", 1, TSTFConfig.LAYOUT_MONOSCOPIC, TSTFConfig.LAYOUT_DUALSTREAM, TSTFConfig.LAYOUT_2DDEPTH,
+                TSTFConfig.LAYOUT_DEPTH2D);
+            AddFormatMenu(15, "SourceSideBySide", 1, TSTFConfig.LAYOUT_SIDEBYSIDE1, TSTFConfig.LAYOUT_SIDEBYSIDE2);
+            AddFormatMenu(16, "SourceOverUnder", 1, TSTFConfig.LAYOUT_OVERUNDER1, TSTFConfig.LAYOUT_OVERUNDER2);
+            AddFormatMenu(17, "SourceInterleaved", 1, TSTFConfig.LAYOUT_INTERLEAVED1, TSTFConfig.LAYOUT_INTERLEAVED2);
+            AddFormatMenu(18, "SourceTiledSequential", 1, TSTFConfig.LAYOUT_TILED, TSTFConfig.LAYOUT_TILEDREVERSED,
+                TSTFConfig.LAYOUT_FRAMESEQENTIALRF, TSTFConfig.LAYOUT_FRAMESEQENTIALLF);
             AddMenu(19, "Parallax", Menu.MenuTypes.Dialog, 8, 9, 10, 11, 1);
             AddMenu(20, "VerticalParallaxOsd", Menu.MenuTypes.Osd, 10, 11, 321);
             AddMenu(21, "MainOsd", Menu.MenuTypes.Osd, 8, 9, 14, 15, 12, 13, 320);
